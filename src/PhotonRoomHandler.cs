@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Nest.Core.Logging;
 using Nest.Networking;
-using Nest.Networking.Account;
 using Nest.Networking.Interfaces;
 using Photon.Realtime;
 

@@ -1,0 +1,10 @@
+namespace Nest.Networking
+{
+    public enum MasterServerStatus
+    {
+        NotConnected,
+        Connecting,
+        Connected,
+        Disconnected
+    }
+}

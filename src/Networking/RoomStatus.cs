@@ -1,0 +1,10 @@
+namespace Nest.Networking
+{
+    public enum RoomStatus
+    {
+        NotInRoom,
+        Connecting,
+        Joined,
+        Failed
+    }
+}
