@@ -65,12 +65,11 @@ namespace Photon.Realtime
     public class TypedLobby
     {
         public string Name { get; }
-        public LobbyType Type { get; }
 
+        /// <summary>The stand-in has one kind of lobby, so the type is not kept.</summary>
         public TypedLobby(string name, LobbyType type)
         {
             Name = name;
-            Type = type;
         }
     }
 
