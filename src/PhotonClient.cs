@@ -69,7 +69,15 @@ namespace Nest.Photon
                 // least one interval has passed.
                 await Task.Delay(ServiceIntervals);
                 Logger.Log("[Photon Client] Service");
-                Service();
+                try
+                {
+                    Service();
+                }
+                catch (Exception e)
+                {
+                    // A listener that throws loses its event but must not end the loop.
+                    Logger.Log($"[Photon Client] Service failed: {e.Message}");
+                }
             }
         }
 

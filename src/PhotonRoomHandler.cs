@@ -109,14 +109,19 @@ namespace Nest.Photon
         public async Task<NetworkResult> ConnectToMaster()
         {
             // Set before the task starts so a caller checking right after the call sees Connecting
-            // instead of an old value.
+            // instead of an old value; a refused connect puts the old value back.
+            MasterServerStatus previous = ServerStatus;
             ServerStatus = MasterServerStatus.Connecting;
             // Runs on the thread pool and waits there, while the service loop updates ServerStatus
             // from state change callbacks.
             Task<NetworkResult> task = new Task<NetworkResult>(() =>
             {
                 bool success = PhotonClient.Connect();
-                if (!success) return new NetworkResult { Success = false, Info = "Failed to connect to name server" };
+                if (!success)
+                {
+                    ServerStatus = previous;
+                    return new NetworkResult { Success = false, Info = "Failed to connect to name server" };
+                }
 
                 System.DateTime start = System.DateTime.Now;
 
@@ -309,6 +314,10 @@ namespace Nest.Photon
                     return new NetworkResult { Success = false, Info = "Client is not connected to master server" };
                 }
 
+                // Set before the request so the wait loop below does not end at once because of an
+                // old Joined value, from a lobby or an earlier room.
+                RoomStatus = RoomStatus.Connecting;
+
                 // No MaxPlayers is set here, so the room has no player limit of its own.
                 PhotonClient.OpJoinOrCreateRoom(new EnterRoomParams
                 {
@@ -323,8 +332,6 @@ namespace Nest.Photon
 
                 System.DateTime start = System.DateTime.Now;
 
-                // RoomStatus is not set to Connecting first; if it still reads Joined from an
-                // earlier room, the loop ends at once.
                 while (RoomStatus != RoomStatus.Joined)
                 {
                     double time = System.DateTime.Now.Subtract(start).TotalMilliseconds;
@@ -353,6 +360,8 @@ namespace Nest.Photon
                 {
                     return new NetworkResult { Success = false, Info = "Client is not connected to master server" };
                 }
+
+                RoomStatus = RoomStatus.Connecting;
 
                 PhotonClient.OpCreateRoom(new EnterRoomParams
                 {
@@ -384,9 +393,6 @@ namespace Nest.Photon
 
         public async Task<NetworkResult> ConnectToRoom(string roomName, string password = "")
         {
-            // Set outside the task, so it changes even when the task then returns early because
-            // already in a room.
-            RoomStatus = RoomStatus.Connecting;
             Task<NetworkResult> task = new Task<NetworkResult>(() =>
             {
                 if (PhotonClient.CurrentRoom != null)
@@ -398,6 +404,8 @@ namespace Nest.Photon
                 {
                     return new NetworkResult { Success = false, Info = "Client is not connected to master server" };
                 }
+
+                RoomStatus = RoomStatus.Connecting;
 
                 PhotonClient.OpJoinRoom(new EnterRoomParams
                 {

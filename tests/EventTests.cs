@@ -50,6 +50,8 @@ namespace Nest.Photon.Tests
                 guest.PhotonClient.SendMessageToPlayer(new ResponsePhotonEvent(asked.Id, chosen.Id, new object[] { "north", 3 }), sender);
             };
 
+            // A response to no request makes the actor throw; the host must still hear the real one.
+            guest.PhotonClient.SendMessageToPlayer(new ResponsePhotonEvent(-1, 1, new object[0]), host.PhotonClient.PlayerNr);
             actor.OnRequestAction(new List<PlayerAction> { new PlayerAction { Id = 4, Name = "stay" }, new PlayerAction { Id = 7, Name = "move" } });
 
             Handlers.WaitUntil(() => heard != null);

@@ -18,6 +18,7 @@ namespace Nest.Photon.Tests
             NetworkResult again = await handler.ConnectToMaster();
             Assert.False(again.Success);
             Assert.Equal("Failed to connect to name server", again.Info);
+            Assert.Equal(MasterServerStatus.Connected, handler.ServerStatus);
 
             Assert.True((await handler.DisconnectFromMaster()).Success);
             Assert.Equal(MasterServerStatus.Disconnected, handler.ServerStatus);

@@ -145,26 +145,27 @@ namespace Photon.Realtime
         }
 
         /// <summary>
-        /// Completes the operation in progress, then hands over the events received so far, in
-        /// the order they were sent.
+        /// Completes the operation in progress, then hands over the events received, one at a time
+        /// in the order they were sent, so an event whose handler throws is the only one lost.
         /// </summary>
         public void Service()
         {
             Action outcome;
-            EventData[] received;
             lock (sync)
             {
                 outcome = pendingOutcome;
                 pendingOutcome = null;
             }
             outcome?.Invoke();
-            lock (sync)
+            while (true)
             {
-                received = inbox.ToArray();
-                inbox.Clear();
-            }
-            foreach (EventData data in received)
-            {
+                EventData data;
+                lock (sync)
+                {
+                    if (inbox.Count == 0) return;
+                    data = inbox[0];
+                    inbox.RemoveAt(0);
+                }
                 OnEvent(data);
             }
         }
