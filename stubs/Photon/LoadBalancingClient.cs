@@ -15,7 +15,7 @@ namespace Photon.Realtime
         /// </summary>
         private readonly object sync = new object();
         private readonly List<IConnectionCallbacks> callbackTargets = new List<IConnectionCallbacks>();
-        private readonly List<EventData> inbox = new List<EventData>();
+        private readonly Queue<EventData> inbox = new Queue<EventData>();
         private ClientState state = ClientState.Disconnected;
         private Action pendingOutcome;
 
@@ -138,7 +138,7 @@ namespace Photon.Realtime
                           || (raiseEventOptions.Receivers == ReceiverGroup.MasterClient && player.ActorNumber == room.masterClientId);
                     if (!receives) continue;
                     EventData data = new EventData { Code = eventCode, Sender = LocalPlayer.ActorNumber, CustomData = customEventContent };
-                    lock (player.Client.sync) player.Client.inbox.Add(data);
+                    lock (player.Client.sync) player.Client.inbox.Enqueue(data);
                 }
             }
             return true;
@@ -162,9 +162,7 @@ namespace Photon.Realtime
                 EventData data;
                 lock (sync)
                 {
-                    if (inbox.Count == 0) return;
-                    data = inbox[0];
-                    inbox.RemoveAt(0);
+                    if (!inbox.TryDequeue(out data)) return;
                 }
                 OnEvent(data);
             }
