@@ -15,7 +15,7 @@ namespace Nest.Photon
     public class PhotonClientActor : PlayerActor
     {
         private readonly PhotonClient client;
-        private readonly int clientNr;
+        private readonly int playerNr;
         /// <summary>
         /// Keyed by request message id; entries are added and never removed.
         /// </summary>
@@ -25,7 +25,7 @@ namespace Nest.Photon
         public PhotonClientActor(Context context, Player player, PhotonClient client, int playerNr, bool isHost) : base(context, player)
         {
             this.client = client;
-            this.clientNr = playerNr;
+            this.playerNr = playerNr;
             this.IsHost = isHost;
             // Every actor listens to every event and keeps only the ones from its own player.
             client.OnReceiveEvent += ResponseMessageProcessor;
@@ -43,7 +43,7 @@ namespace Nest.Photon
                 {
                     // Handed to the local processor too, which drops it because only Response
                     // codes are handled.
-                    ResponseMessageProcessor(ev.EventId, clientNr, ev.EventData);
+                    ResponseMessageProcessor(ev.EventId, playerNr, ev.EventData);
                     client.SendMessageToAll(ev);
                 }
             });
@@ -58,16 +58,16 @@ namespace Nest.Photon
             {
                 // The host's own processor gets the request first, but it ignores anything that is
                 // not a Response.
-                ResponseMessageProcessor(ev.EventId, clientNr, ev.EventData);
+                ResponseMessageProcessor(ev.EventId, playerNr, ev.EventData);
             }
-            client.SendMessageToPlayer(ev, clientNr);
+            client.SendMessageToPlayer(ev, playerNr);
         }
         
         private void ResponseMessageProcessor(byte code, int sender, NetworkMessage message)
         {
             // Ignores events from other actors, so a response is taken only from the player this
             // actor stands for.
-            if (sender != clientNr) return;
+            if (sender != playerNr) return;
             if (code != CustomEventCode.Response) return;
             
             // Safe only because the code check above makes sure this is a Response message.
